@@ -239,7 +239,7 @@ class Bar
 		_employee_Key._name = name;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Company'."));
+			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
 		}
 		Department zdepartment;
 		if (department == null)
@@ -325,7 +325,7 @@ class Bar
 		_employee_Key._name = newValue;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Company'."));
+			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
 		}
 		_employee_Department_Name.Remove(zrecord);
 		zrecord._name = newValue;
@@ -346,7 +346,7 @@ class Bar
 		_employee_Key._name = zrecord._name;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Company'."));
+			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
 		}
 		Department znewValue;
 		if (newValue == null)
