@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Collections.Generic;
-using System.Dynamic;
 class Bar
 {
 	private int _next_department = 1;
@@ -56,7 +54,7 @@ class Bar
 		_department_Key._title = title;
 		if (_department_Title.ContainsKey(_department_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Title' are not unique for 'Department'."));
+			throw new ArgumentException("Fields 'Title' are not unique for 'Department'.");
 		}
 		var record = new Department(id);
 		record._title = title;
@@ -65,7 +63,8 @@ class Bar
 		return record;
 	}
 	public IDepartment GetDepartment(int id)
-	{ Department record;
+	{
+		Department record;
 		if (!_department_pk.TryGetValue(id, out record))
 		{
 			return null;
@@ -126,7 +125,7 @@ class Bar
 		_department_Key._title = newValue;
 		if (_department_Title.ContainsKey(_department_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Title' are not unique for 'Department'."));
+			throw new ArgumentException("Fields 'Title' are not unique for 'Department'.");
 		}
 		_department_Title.Remove(zrecord);
 		zrecord._title = newValue;
@@ -150,7 +149,8 @@ class Bar
 		return _company_pk[id] = new Company(id);
 	}
 	public ICompany GetCompany(int id)
-	{ Company record;
+	{
+		Company record;
 		if (!_company_pk.TryGetValue(id, out record))
 		{
 			return null;
@@ -239,7 +239,7 @@ class Bar
 		_employee_Key._name = name;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
+			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
 		Department zdepartment;
 		if (department == null)
@@ -262,7 +262,8 @@ class Bar
 		return record;
 	}
 	public IEmployee GetEmployee(int id)
-	{ Employee record;
+	{
+		Employee record;
 		if (!_employee_pk.TryGetValue(id, out record))
 		{
 			return null;
@@ -325,7 +326,7 @@ class Bar
 		_employee_Key._name = newValue;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
+			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
 		_employee_Department_Name.Remove(zrecord);
 		zrecord._name = newValue;
@@ -346,7 +347,7 @@ class Bar
 		_employee_Key._name = zrecord._name;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
-			throw new ArgumentException(string.Format("Fields 'Department Name' are not unique for 'Employee'."));
+			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
 		Department znewValue;
 		if (newValue == null)
@@ -375,8 +376,7 @@ class Bar
 		}
 		public int GetHashCode(Department obj)
 		{
-			var hash = obj._title == null ? 0 : obj._title.GetHashCode();
-			return hash;
+			return obj._title == null ? 0 : obj._title.GetHashCode();
 		}
 	}
 	class Employee_Department_Name_Comparer : IEqualityComparer<Employee>
