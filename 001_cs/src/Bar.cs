@@ -85,13 +85,13 @@ class Bar
 	public void DeleteDepartment(IDepartment record)
 	{
 		if (record == null) { return; }
-		Department zrecord;
+		Department typed_record;
 		var deletion_list = new HashSet<IDelRecord>();
-		if (!_department_pk.TryGetValue(record.Id, out zrecord))
+		if (!_department_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", record.Id));
 		}
-		zrecord.PreDeleteOuter(deletion_list, false);
+		typed_record.PreDeleteOuter(deletion_list, false);
 		foreach (var x in deletion_list)
 		{
 			x.EnsureCanDelete(deletion_list);
@@ -113,12 +113,12 @@ class Bar
 	}
 	public void SetDepartmentTitle(IDepartment record, string newValue)
 	{
-		Department zrecord;
-		if (!_department_pk.TryGetValue(record.Id, out zrecord))
+		Department typed_record;
+		if (!_department_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", record.Id));
 		}
-		if (object.Equals(zrecord._title, newValue))
+		if (object.Equals(typed_record._title, newValue))
 		{
 			return;
 		}
@@ -127,9 +127,9 @@ class Bar
 		{
 			throw new ArgumentException("Fields 'Title' are not unique for 'Department'.");
 		}
-		_department_Title.Remove(zrecord);
-		zrecord._title = newValue;
-		_department_Title[zrecord] = zrecord;
+		_department_Title.Remove(typed_record);
+		typed_record._title = newValue;
+		_department_Title[typed_record] = typed_record;
 	}
 	public ICompany InsertCompany(int id)
 	{
@@ -171,13 +171,13 @@ class Bar
 	public void DeleteCompany(ICompany record)
 	{
 		if (record == null) { return; }
-		Company zrecord;
+		Company typed_record;
 		var deletion_list = new HashSet<IDelRecord>();
-		if (!_company_pk.TryGetValue(record.Id, out zrecord))
+		if (!_company_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Company' with id '{0}' does not exist.", record.Id));
 		}
-		zrecord.PreDeleteOuter(deletion_list, false);
+		typed_record.PreDeleteOuter(deletion_list, false);
 		foreach (var x in deletion_list)
 		{
 			x.EnsureCanDelete(deletion_list);
@@ -189,35 +189,35 @@ class Bar
 	}
 	public void SetCompanyMarketing(ICompany record, IDepartment newValue)
 	{
-		Company zrecord;
-		if (!_company_pk.TryGetValue(record.Id, out zrecord))
+		Company typed_record;
+		if (!_company_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Company' with id '{0}' does not exist.", record.Id));
 		}
-		if (object.Equals(zrecord._marketing, newValue))
+		if (object.Equals(typed_record._marketing, newValue))
 		{
 			return;
 		}
-		Department znewValue;
+		Department typed_newValue;
 		if (newValue == null)
 		{
-			znewValue = null;
+			typed_newValue = null;
 		}
 		else
 		{
-			if (!_department_pk.TryGetValue(newValue.Id, out znewValue))
+			if (!_department_pk.TryGetValue(newValue.Id, out typed_newValue))
 			{
 				throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", newValue.Id));
 			}
 		}
-		if (zrecord._marketing != null)
+		if (typed_record._marketing != null)
 		{
-			zrecord._marketing._refCount -= 1;
+			typed_record._marketing._refCount -= 1;
 		}
-		zrecord._marketing = znewValue;
-		if (zrecord._marketing != null)
+		typed_record._marketing = typed_newValue;
+		if (typed_record._marketing != null)
 		{
-			zrecord._marketing._refCount += 1;
+			typed_record._marketing._refCount += 1;
 		}
 	}
 	public IEmployee InsertEmployee(int id, string name, IDepartment department)
@@ -241,21 +241,21 @@ class Bar
 		{
 			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
-		Department zdepartment;
+		Department typed_department;
 		if (department == null)
 		{
-			zdepartment = null;
+			typed_department = null;
 		}
 		else
 		{
-			if (!_department_pk.TryGetValue(department.Id, out zdepartment))
+			if (!_department_pk.TryGetValue(department.Id, out typed_department))
 			{
 				throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", department.Id));
 			}
 		}
 		var record = new Employee(id);
 		record._name = name;
-		record._department = zdepartment;
+		record._department = typed_department;
 		_employee_pk[id] = record;
 		_employee_Department_Name[record] = record;
 		if (record._department != null) { record._department._refCount += 1; }
@@ -284,13 +284,13 @@ class Bar
 	public void DeleteEmployee(IEmployee record)
 	{
 		if (record == null) { return; }
-		Employee zrecord;
+		Employee typed_record;
 		var deletion_list = new HashSet<IDelRecord>();
-		if (!_employee_pk.TryGetValue(record.Id, out zrecord))
+		if (!_employee_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Employee' with id '{0}' does not exist.", record.Id));
 		}
-		zrecord.PreDeleteOuter(deletion_list, false);
+		typed_record.PreDeleteOuter(deletion_list, false);
 		foreach (var x in deletion_list)
 		{
 			x.EnsureCanDelete(deletion_list);
@@ -313,59 +313,59 @@ class Bar
 	}
 	public void SetEmployeeName(IEmployee record, string newValue)
 	{
-		Employee zrecord;
-		if (!_employee_pk.TryGetValue(record.Id, out zrecord))
+		Employee typed_record;
+		if (!_employee_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Employee' with id '{0}' does not exist.", record.Id));
 		}
-		if (object.Equals(zrecord._name, newValue))
+		if (object.Equals(typed_record._name, newValue))
 		{
 			return;
 		}
-		_employee_Key._department = zrecord._department;
+		_employee_Key._department = typed_record._department;
 		_employee_Key._name = newValue;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
 			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
-		_employee_Department_Name.Remove(zrecord);
-		zrecord._name = newValue;
-		_employee_Department_Name[zrecord] = zrecord;
+		_employee_Department_Name.Remove(typed_record);
+		typed_record._name = newValue;
+		_employee_Department_Name[typed_record] = typed_record;
 	}
 	public void SetEmployeeDepartment(IEmployee record, IDepartment newValue)
 	{
-		Employee zrecord;
-		if (!_employee_pk.TryGetValue(record.Id, out zrecord))
+		Employee typed_record;
+		if (!_employee_pk.TryGetValue(record.Id, out typed_record))
 		{
 			throw new ArgumentException(string.Format("'Employee' with id '{0}' does not exist.", record.Id));
 		}
-		if (object.Equals(zrecord._department, newValue))
+		if (object.Equals(typed_record._department, newValue))
 		{
 			return;
 		}
 		_employee_Key._department = (Department)newValue;
-		_employee_Key._name = zrecord._name;
+		_employee_Key._name = typed_record._name;
 		if (_employee_Department_Name.ContainsKey(_employee_Key))
 		{
 			throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
 		}
-		Department znewValue;
+		Department typed_newValue;
 		if (newValue == null)
 		{
-			znewValue = null;
+			typed_newValue = null;
 		}
 		else
 		{
-			if (!_department_pk.TryGetValue(newValue.Id, out znewValue))
+			if (!_department_pk.TryGetValue(newValue.Id, out typed_newValue))
 			{
 				throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", newValue.Id));
 			}
 		}
-		if (zrecord._department != null) { zrecord._department._refCount -= 1; }
-		_employee_Department_Name.Remove(zrecord);
-		zrecord._department = znewValue;
-		_employee_Department_Name[zrecord] = zrecord;
-		if (zrecord._department != null) { zrecord._department._refCount += 1; }
+		if (typed_record._department != null) { typed_record._department._refCount -= 1; }
+		_employee_Department_Name.Remove(typed_record);
+		typed_record._department = typed_newValue;
+		_employee_Department_Name[typed_record] = typed_record;
+		if (typed_record._department != null) { typed_record._department._refCount += 1; }
 	}
 	class Department_Title_Comparer : IEqualityComparer<Department>
 	{

@@ -33,19 +33,19 @@ internal class Bar
       throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
     }
 
-    Department wrapper_department;
+    Department typed_department;
     if (department == null)
     {
-      wrapper_department = null;
+      typed_department = null;
     }
-    else if (!_department_pk.TryGetValue(department.Id, out wrapper_department))
+    else if (!_department_pk.TryGetValue(department.Id, out typed_department))
     {
       throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", department.Id));
     }
 
     Employee result = new Employee(id);
     result._name = name;
-    result._department = wrapper_department;
+    result._department = typed_department;
 
     _employee_pk[id] = result;
     _employee_Department_Name[result] = result;
@@ -161,12 +161,12 @@ internal class Bar
       throw new ArgumentException("Fields 'Department Name' are not unique for 'Employee'.");
     }
 
-    Department wrapper_newValue;
+    Department typed_newValue;
     if (newValue == null)
     {
-      wrapper_newValue = null;
+      typed_newValue = null;
     }
-    else if (!_department_pk.TryGetValue(newValue.Id, out wrapper_newValue))
+    else if (!_department_pk.TryGetValue(newValue.Id, out typed_newValue))
     {
       throw new ArgumentException(string.Format("'Department' with id '{0}' does not exist.", newValue.Id));
     }
@@ -176,7 +176,7 @@ internal class Bar
     }
 
     _employee_Department_Name.Remove(typed_record);
-    typed_record._department = wrapper_newValue;
+    typed_record._department = typed_newValue;
     _employee_Department_Name[typed_record] = typed_record;
     if (typed_record._department != null)
     {
