@@ -310,10 +310,8 @@ internal class Bar
     {
       if (actual is System.Collections.IEnumerable)
       {
-        System.Collections.IEnumerable enumerable_expected = (System.Collections.IEnumerable)expected;
-        System.Collections.IEnumerable enumerable_actual = (System.Collections.IEnumerable)actual;
-        List<object> list0 = enumerable_expected.Cast<object>().ToList();
-        List<object> list1 = enumerable_actual.Cast<object>().ToList();
+        List<object> list0 = ((System.Collections.IEnumerable)expected).Cast<object>().ToList();
+        List<object> list1 = ((System.Collections.IEnumerable)actual).Cast<object>().ToList();
         if (list0.Count == list1.Count)
         {
           for (int i = 0; i < list0.Count; i++)
@@ -479,9 +477,7 @@ internal class Bar
 
     public int GetHashCode(Department obj)
     {
-      int hash = (obj._title == null ? 0 : obj._title.GetHashCode());
-
-      return hash;
+      return obj._title == null ? 0 : obj._title.GetHashCode();
     }
   }
 
